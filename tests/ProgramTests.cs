@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace tests
@@ -60,7 +61,7 @@ namespace tests
             for (int i = 0; i < 3; i++)
             {
                 int entry = 4 + i * 22;
-                Assert.Equal(names[i], new string(archive.Skip(entry).Take(12).Select(b => (char)b).ToArray()));
+                Assert.Equal(names[i], Encoding.ASCII.GetString(archive, entry, 12));
                 Assert.Equal(new byte[2], archive.Skip(entry + 12).Take(2));
                 Assert.Equal(offsets[i], BigEndian(archive, entry + 14));
                 Assert.Equal(sizes[i], BigEndian(archive, entry + 18));
