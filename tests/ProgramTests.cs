@@ -70,6 +70,20 @@ namespace tests
         }
 
         [Fact]
+        public void MakegfsPacksFilesPast4MiB()
+        {
+            byte[] big = new byte[4 * 1024 * 1024];
+            new Random(3).NextBytes(big);
+            File.WriteAllBytes(Path.Combine(dir, "big.bin"), big);
+            File.WriteAllLines(Path.Combine(dir, "list"), new[] { "big.bin" });
+
+            (int code, _) = Run("makegfs", "list", "out.gfs");
+
+            Assert.Equal(0, code);
+            Assert.Equal(big.Concat(new byte[2]), File.ReadAllBytes(Path.Combine(dir, "out.gfs")).Skip(26));
+        }
+
+        [Fact]
         public void ApplygfsKeepsFirst64KiBAndAppendsInput()
         {
             byte[] dest = new byte[70000];
