@@ -84,7 +84,7 @@ namespace tests
         }
 
         [Fact]
-        public void ApplygfsKeepsFirst64KiBAndAppendsInput()
+        public void ApplygfsKeepsDestinationUpToOffsetAndAppendsInput()
         {
             byte[] dest = new byte[70000];
             new Random(1).NextBytes(dest);
@@ -92,10 +92,10 @@ namespace tests
             File.WriteAllBytes(Path.Combine(dir, "dest"), dest);
             File.WriteAllBytes(Path.Combine(dir, "in.gfs"), input);
 
-            (int code, _) = Run("applygfs", "dest", "0", "in.gfs");
+            (int code, _) = Run("applygfs", "dest", "1000", "in.gfs");
 
             Assert.Equal(0, code);
-            Assert.Equal(dest.Take(65536).Concat(input), File.ReadAllBytes(Path.Combine(dir, "dest")));
+            Assert.Equal(dest.Take(1000).Concat(input), File.ReadAllBytes(Path.Combine(dir, "dest")));
         }
 
         [Theory]
@@ -118,7 +118,7 @@ namespace tests
             File.WriteAllBytes(Path.Combine(dir, "dest"), dest);
             File.WriteAllBytes(Path.Combine(dir, "in.gfs"), new byte[10]);
 
-            (int code, _) = Run("applygfs", "dest", "0", "in.gfs");
+            (int code, _) = Run("applygfs", "dest", "65536", "in.gfs");
 
             Assert.NotEqual(0, code);
             Assert.Equal(dest, File.ReadAllBytes(Path.Combine(dir, "dest")));

@@ -15,21 +15,22 @@ namespace applygfs
             }
             FileInfo inputFile = new FileInfo(args[2]);
             long inputLen = inputFile.Length;
-            // Output is the 64 KiB header plus the whole input, so a 1000-byte input gives 66536
-            // bytes.
-            byte[] outDat = new byte[inputLen + 65536];
+            int offset = Convert.ToInt32(args[1]);
+            // Output is the destination's first <offset> bytes plus the whole input, so a 1000-byte
+            // input at offset 65536 gives 66536 bytes.
+            byte[] outDat = new byte[inputLen + offset];
             byte[] dest = File.ReadAllBytes(args[0]);
             byte[] src = File.ReadAllBytes(args[2]);
-            // A destination shorter than 65536 bytes throws here, before anything is written.
-            for (int i = 0; i < 65536; i++)
+            // A destination shorter than the offset throws here, before anything is written.
+            for (int i = 0; i < offset; i++)
             {
                 outDat[i] = dest[i];
             }
-            for (int i = 65536; i < inputLen + 65536; i++)
+            for (int i = offset; i < inputLen + offset; i++)
             {
-                outDat[i] = src[i - 65536];
+                outDat[i] = src[i - offset];
             }
-            // Destination bytes past 64 KiB are discarded.
+            // Destination bytes past the offset are discarded.
             File.WriteAllBytes(args[0], outDat);
         }
     }
