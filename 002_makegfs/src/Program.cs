@@ -94,8 +94,11 @@ namespace makegfs
                         buffer[4 + i * 22 + 21 - j] = searcher[j];
                     }
                     byte[] fileread = File.ReadAllBytes(nem[i, 2]);
-                    // The buffer grows when the files pass 4 MiB, with 3 spare bytes for the end padding.
-                    Array.Resize(ref buffer, Math.Max(buffer.Length, next_file_write + fileread.Length + 3));
+                    // The buffer doubles when the files pass 4 MiB, with 3 spare bytes for the end padding.
+                    if (buffer.Length < next_file_write + fileread.Length + 3)
+                    {
+                        Array.Resize(ref buffer, Math.Max(buffer.Length * 2, next_file_write + fileread.Length + 3));
+                    }
                     for (int j = 0; j < fileread.Length; j++)
                     {
                         buffer[next_file_write + j] = fileread[j];
