@@ -18,7 +18,6 @@ namespace makegfs
             {
                 //initializing..
                 int index = 0;
-                int next_file = 0;
                 int next_file_write = 0;
                 //collecting files..
                 string[] files = File.ReadAllLines(args[0]);
@@ -52,8 +51,7 @@ namespace makegfs
                 }
                 // Each header entry is 22 bytes: a 12-byte name, a 4-byte offset and a 4-byte
                 // size, after a 4-byte count. For 3 files, data starts at 3 * 22 + 4 = 70.
-                next_file = index * 22 + 4;
-                next_file_write = next_file;
+                next_file_write = index * 22 + 4;
 
                 //processing..
                 byte[] searcher = BitConverter.GetBytes(index);
